@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using VelneTro.BRK.BRKCommon;
 
 namespace VelneTro.BRK.BESUserAdminClient
@@ -642,6 +643,53 @@ namespace VelneTro.BRK.BESUserAdminClient
             Logger.Debug("Exiting method {0}", logString);
 
         } // BUAArgParser.Reset().
+
+
+        /// <summary>
+        /// Returns the help of the whole tree when tag is null, otherwise the help of the argument
+        /// that FindMatch finds for the tag with its children, or null when none matches.
+        /// </summary>
+        public virtual string GetHelp(string tag, string indent)
+        {
+            string logString = string.Format("BUAArgParser.GetHelp({0}) for \"{1}\"", tag, this.tag);
+            Logger.Debug("Entering method {0}", logString);
+
+            BUAArgParser argument = (tag == null) ? this : this.FindMatch(tag, true);
+            if (argument == null)
+            {
+                Logger.Debug("Exiting method {0}", logString);
+
+                return null;
+            }
+
+            StringBuilder help = new StringBuilder();
+            argument.AppendHelp(help, indent, indent);
+
+            Logger.Debug("Exiting method {0}", logString);
+
+            return help.ToString().TrimEnd('\n');
+        } // BUAArgParser.GetHelp().
+
+
+        /// <summary>
+        /// Adds one line for this argument, its tag and help text or the help text alone for an
+        /// untagged group, then the lines of its children one indent further in. The root has
+        /// neither, so its children start at the current indent.
+        /// </summary>
+        private void AppendHelp(StringBuilder help, string currentIndent, string indent)
+        {
+            string childIndent = currentIndent;
+            if (tag != null || helpString != null)
+            {
+                help.Append(currentIndent).Append((tag == null) ? helpString : tag + "  " + helpString).Append('\n');
+                childIndent = currentIndent + indent;
+            }
+
+            for (BUAArgParser child = this.firstChild; child != null; child = child.nextSibling)
+            {
+                child.AppendHelp(help, childIndent, indent);
+            }
+        } // BUAArgParser.AppendHelp().
 
 
         /// <summary>

@@ -12,8 +12,8 @@ namespace VelneTro.BRK.BRKCommon
 		private string logDirectory;
 
 		/// <summary>
-		/// Starts as DateTime.MinValue, so the first write always triggers a rollover to today's
-		/// file.
+		/// The day of the current file, set by GenerateFilename, so the first write of a new day
+		/// triggers a rollover.
 		/// </summary>
 		private DateTime currentDate;
 		private int currentFileNumber;
