@@ -316,7 +316,7 @@ namespace VelneTro.BRK.BESUserAdminClient
 						throw new ApplicationException(errorMsg);
 					}
 					i++;
-					if (args[i][0] == '-' && args[i].IndexOf(' ') == -1)
+					if (args[i].Length == 0 || (args[i][0] == '-' && args[i].IndexOf(' ') == -1))
 					{
 						string errorMsg = string.Format("No value found for the {0} parameter.", ARGPASSWORDONLY);
 						throw new ApplicationException(errorMsg);

@@ -444,8 +444,8 @@ namespace VelneTro.BRK.BESUserAdminClient
                     { // not a flag - parameter value is expected - grab the next bit too
                         // The next word is taken as the value unless it starts with '-' and has no
                         // space. So "-x -y" leaves "-y" as an argument, but a quoted "-y z" is
-                        // taken as a value. An empty next word would throw IndexOutOfRange on [0].
-                        if (i < arguments.Length - 1
+                        // taken as a value. An empty next word is not a value.
+                        if (i < arguments.Length - 1 && arguments[i + 1].Length > 0
                             && (arguments[i + 1][0] != '-'    // So you can do a "-value -nada" with out confusing it with a value of "-nada."
                                 || arguments[i + 1].IndexOf(' ') > -1))  // So you can do my.exe -valueToSet "-value" or even "-nada", but not some subset of it like "-nad."
                         {

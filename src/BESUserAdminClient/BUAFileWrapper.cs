@@ -103,14 +103,13 @@ namespace VelneTro.BRK.BESUserAdminClient
 
 
 		/// <summary>
-		/// Reuses the shared reader field, so calling this while a file is open for reading drops
-		/// that reader; the field is left holding a disposed reader.
+		/// Uses a reader of its own, so a file already open for reading stays open.
 		/// </summary>
 		public virtual string GetFileContents(string filename)
 		{
-			fileStreamReader = File.OpenText(filename);
-			string contents = fileStreamReader.ReadToEnd();
-			fileStreamReader.Dispose();
+			StreamReader contentsReader = File.OpenText(filename);
+			string contents = contentsReader.ReadToEnd();
+			contentsReader.Dispose();
 			return contents;
 		}
 	}

@@ -32,6 +32,12 @@ namespace VelneTro.BRK.BRKCommon
 			foreach (string rawArg in args)
 			{
 				string[] Parts = sRegex.Split(rawArg, 3);
+				// A "name=value" token has no leading "-" or "/", so it is split as "-name=value"
+				// to keep its name.
+				if (Parts.Length > 1 && Parts[0].Length > 0)
+				{
+					Parts = sRegex.Split("-" + rawArg, 3);
+				}
 				switch (Parts.Length)
 				{
 					// A bare word is the value of the preceding flag; with no pending flag it is

@@ -18,7 +18,6 @@ namespace VelneTro.BRK.BRKCommon
 
         private string password;
         private string salt = "SALT_PLACEHOLDER";
-        private string initializationVectorString = "IV_PLACEHOLDER";
 
         private UTF8Encoding utf8Encoder = new UTF8Encoding();
         private SHA256Managed sha256 = new SHA256Managed();
@@ -69,14 +68,15 @@ namespace VelneTro.BRK.BRKCommon
             // setter changes the key for all later calls.
             byte[] key = sha256.ComputeHash(utf8Encoder.GetBytes(salt + password));
 
-            // The IV is the first 16 bytes of a hash of a fixed string, so the same plaintext and
-            // key always give the same ciphertext.
+            // The IV is 16 random bytes, written before the ciphertext, so the same plaintext and
+            // key give a different ciphertext each time.
             byte[] initializationVector = new byte[16];
-            Array.Copy(sha256.ComputeHash(utf8Encoder.GetBytes(initializationVectorString)), initializationVector, initializationVector.Length);
+            RandomNumberGenerator.Create().GetBytes(initializationVector);
 
             ICryptoTransform encryptor = encryptionAlgorithm.CreateEncryptor(key, initializationVector);
 
             MemoryStream memoryStream = new MemoryStream();
+            memoryStream.Write(initializationVector, 0, initializationVector.Length);
             CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write);
             byte[] unencryptedContent = utf8Encoder.GetBytes(stringToEncrypt);
             cryptoStream.Write(unencryptedContent, 0, unencryptedContent.Length);
@@ -94,11 +94,11 @@ namespace VelneTro.BRK.BRKCommon
             byte[] key = sha256.ComputeHash(utf8Encoder.GetBytes(salt + password));
 
             byte[] initializationVector = new byte[16];
-            Array.Copy(sha256.ComputeHash(utf8Encoder.GetBytes(initializationVectorString)), initializationVector, initializationVector.Length);
+            Array.Copy(dataToDecrypt, initializationVector, initializationVector.Length);
 
             ICryptoTransform decryptor = encryptionAlgorithm.CreateDecryptor(key, initializationVector);
 
-            MemoryStream memoryStream = new MemoryStream(dataToDecrypt);
+            MemoryStream memoryStream = new MemoryStream(dataToDecrypt, initializationVector.Length, dataToDecrypt.Length - initializationVector.Length);
             CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read);
 
             // Padded plaintext is never longer than the ciphertext, so this buffer is large enough

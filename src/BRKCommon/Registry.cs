@@ -147,18 +147,18 @@ namespace VelneTro.BRK.BRKCommon
 
 
 		/// <summary>
-		/// Opens each level writable, so a read needs write access to the key; empty segments from
-		/// leading, trailing or doubled backslashes are skipped. Returns null as soon as any level
-		/// is missing.
+		/// Opens each level writable only for a write, so a read needs no write access to the key;
+		/// empty segments from leading, trailing or doubled backslashes are skipped. Returns null as
+		/// soon as any level is missing.
 		/// </summary>
-		private RegistryKey GetRegistryKeyFromRegistryKey(string keyToGet, RegistryKey keyToSearchIn)
+		private RegistryKey GetRegistryKeyFromRegistryKey(string keyToGet, RegistryKey keyToSearchIn, bool writable = false)
 		{
 			RegistryKey keySearched = keyToSearchIn;
 			foreach (string nextKeyLevel in keyToGet.Split(new char[] { '\\' }))
 			{
 				if (nextKeyLevel.Length > 0)
 				{
-					keySearched = keySearched.OpenSubKey(nextKeyLevel, true);
+					keySearched = keySearched.OpenSubKey(nextKeyLevel, writable);
 				}
 				if (keySearched == null)
 				{
@@ -217,7 +217,7 @@ namespace VelneTro.BRK.BRKCommon
 				Exception ex = new ApplicationException("Key path and value name are required to set a value.");
 				throw ex;
 			}
-			RegistryKey registryKey = this.GetRegistryKeyFromRegistryKey(keyPath, parentKey);
+			RegistryKey registryKey = this.GetRegistryKeyFromRegistryKey(keyPath, parentKey, true);
 			if (registryKey == null)
 			{
 				if (allowCreationOfKeyAndValue)
@@ -304,7 +304,7 @@ namespace VelneTro.BRK.BRKCommon
 				Exception ex = new ApplicationException("Key path and value name are required to set a value.");
 				throw ex;
 			}
-			RegistryKey registryKey = this.GetRegistryKeyFromRegistryKey(keyPath, parentKey);
+			RegistryKey registryKey = this.GetRegistryKeyFromRegistryKey(keyPath, parentKey, true);
 			if (registryKey == null)
 			{
 				if (allowCreationOfKeyAndValue)
@@ -393,7 +393,7 @@ namespace VelneTro.BRK.BRKCommon
 				// Everything before the last segment names the parent, e.g. "A\B\C" opens "A\B"
 				// and deletes "C" with all its subkeys.
 				string subKeyName = string.Join("\\", keyPathParts, 0, keyPathParts.Length - 1);
-				parentKey = this.GetRegistryKeyFromRegistryKey(subKeyName, parentKey);
+				parentKey = this.GetRegistryKeyFromRegistryKey(subKeyName, parentKey, true);
 				if(parentKey == null)
 				{
 					return;
@@ -428,7 +428,7 @@ namespace VelneTro.BRK.BRKCommon
 
 			if (keyPath != null && keyPath.Length > 0)
 			{
-				parentKey = this.GetRegistryKeyFromRegistryKey(keyPath, parentKey);
+				parentKey = this.GetRegistryKeyFromRegistryKey(keyPath, parentKey, true);
 				if(parentKey == null)
 				{
 					return;

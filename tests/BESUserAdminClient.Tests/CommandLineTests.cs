@@ -1,4 +1,5 @@
 using System.IO;
+using VelneTro.BRK.BRKCommon;
 using Xunit;
 
 namespace VelneTro.BRK.BESUserAdminClient.Tests
@@ -90,6 +91,14 @@ namespace VelneTro.BRK.BESUserAdminClient.Tests
 			RunResult level = Run("-n", server.Host, "-v", "loud", "-find", "-u", "x@example.com");
 			Assert.Equal(-1, level.Code);
 			Assert.Contains("Invalid value \"loud\" for the -v <level> parameter. Allowed levels: trace | debug | info | warn | error | fatal", level.Error);
+		}
+
+		[Fact]
+		public void ArgumentWithoutADashKeepsItsName()
+		{
+			ArgumentsCollection arguments = new ArgumentsCollection(new string[] { "server=host", "-v" });
+			Assert.Equal("host", arguments["server"]);
+			Assert.Equal("true", arguments["v"]);
 		}
 	}
 }

@@ -21,6 +21,10 @@ namespace VelneTro.BRK.BESUserAdminClient.Tests
 			Assert.Equal(0, stored.Code);
 			Assert.DoesNotContain("secret", settings.ClientAuthentication);
 
+			TestSettings again = new TestSettings();
+			Client.Run(again, "-set_client_auth", "-username admin -password secret", "-set_p", "pw");
+			Assert.NotEqual(settings.ClientAuthentication, again.ClientAuthentication);
+
 			RunResult used = Client.Run(settings, "-p", "pw", "-n", server.Host, "-add", "-u", "stored@example.com");
 			Assert.Equal(0, used.Code);
 			Assert.Contains("stored@example.com,Added", used.Out);
