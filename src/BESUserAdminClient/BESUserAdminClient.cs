@@ -9,7 +9,6 @@ using System.Text;
 using System.Web.Services;
 using System.DirectoryServices.ActiveDirectory;
 using System.Net;
-using System.Net.Security;
 
 using VelneTro.BRK.BRKCommon;
 
@@ -145,7 +144,7 @@ namespace VelneTro.BRK.BESUserAdminClient
 				.AddMandatoryArgument(ARGACTIVEDIRECTORYDOMAIN, "Authentication domain.");
 
 			ServicePointManager.Expect100Continue = false;
-			ServicePointManager.ServerCertificateValidationCallback = (RemoteCertificateValidationCallback)Delegate.Combine((Delegate)ServicePointManager.ServerCertificateValidationCallback, (Delegate)new RemoteCertificateValidationCallback(X509Utilities.ValidateCertIgnoreUntrustedRoot));;
+			ServicePointManager.ServerCertificateValidationCallback += X509Utilities.ValidateCertIgnoreUntrustedRoot;
 
 			Logger.Debug("Exiting method {0}", thisMethod);
 		}
