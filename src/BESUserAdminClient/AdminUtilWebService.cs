@@ -66,9 +66,9 @@ namespace VelneTro.BRK.BESUserAdminClient
 		public virtual string GetHelp(string tag)
 		{
 			// Same request with arg set, to ask for usage of one tag.
-			getAdminWSUsage _usage = new getAdminWSUsage();
-			_usage.arg = tag;
-			return AdminUtilWS.getAdminWSUsage(_usage).returnValue;
+			getAdminWSUsage usage = new getAdminWSUsage();
+			usage.arg = tag;
+			return AdminUtilWS.getAdminWSUsage(usage).returnValue;
 		}
 	}
 }

@@ -694,9 +694,9 @@ namespace VelneTro.BRK.BESUserAdminClient
 			{
 				// Display Copyright notice.
 				Assembly entryPointAssembly = Assembly.GetExecutingAssembly();
-				string fileVersion = ((AssemblyProductAttribute)entryPointAssembly.GetCustomAttributes(typeof(AssemblyProductAttribute), false)[0]).Product;
+				string productName = ((AssemblyProductAttribute)entryPointAssembly.GetCustomAttributes(typeof(AssemblyProductAttribute), false)[0]).Product;
 				string fileCopyright = ((AssemblyCopyrightAttribute)entryPointAssembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false)[0]).Copyright;
-				string startupMsg = string.Format("{0} Version {1}\n{2}", fileVersion, entryPointAssembly.GetName().Version.ToString(4), fileCopyright);
+				string startupMsg = string.Format("{0} Version {1}\n{2}", productName, entryPointAssembly.GetName().Version.ToString(4), fileCopyright);
 
 				// Set the debug level based on what is in the config file.
 				Logger.ConsoleLogLevel = settings.ConsoleLogLevel;

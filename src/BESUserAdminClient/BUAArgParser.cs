@@ -266,12 +266,12 @@ namespace VelneTro.BRK.BESUserAdminClient
             {
                 for (BUAArgParser child = this.firstChild; child != null; child = child.nextSibling)
                 {
-                    BUAArgParser temp = child.FindMatch(argument, matchUnsetBranches);
-                    if (temp != null)
+                    BUAArgParser match = child.FindMatch(argument, matchUnsetBranches);
+                    if (match != null)
                     {
                         Logger.Debug("Exiting method {0}", logString);
 
-                        return temp;
+                        return match;
                     }
                 }
             }

@@ -87,11 +87,11 @@ namespace VelneTro.BRK.BESUserAdminClient
 				return originalPath;
 			}
 
-			string baseLogFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+			string appDataFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
 			// Plain concatenation: "logs" becomes "<AppData>\Example Vendor\BlackBerry User
 			// Administration Tool Client\logs".
-			string logFolder = baseLogFolder + @"\Example Vendor\BlackBerry User Administration Tool Client\" + originalPath;
-			return logFolder;
+			string translatedPath = appDataFolder + @"\Example Vendor\BlackBerry User Administration Tool Client\" + originalPath;
+			return translatedPath;
 		}
 	}
 }

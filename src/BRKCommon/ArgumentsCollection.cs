@@ -25,18 +25,18 @@ namespace VelneTro.BRK.BRKCommon
 			parameters = new StringDictionary();
 			// Splits off a leading "-", "--" or "/" and the first "="; at most 3 parts, so later
 			// "=" stay in the value.
-			Regex sRegex = new Regex("^-{1,2}|^/|=", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+			Regex splitRegex = new Regex("^-{1,2}|^/|=", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 			// Removes one optional quote at each end, e.g. "\"a b\"" becomes "a b".
 			Regex RemoveQuotesRegex = new Regex("^['\"]?(.*?)['\"]?$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 			string Param = null;
 			foreach (string rawArg in args)
 			{
-				string[] Parts = sRegex.Split(rawArg, 3);
+				string[] Parts = splitRegex.Split(rawArg, 3);
 				// A "name=value" token has no leading "-" or "/", so it is split as "-name=value"
 				// to keep its name.
 				if (Parts.Length > 1 && Parts[0].Length > 0)
 				{
-					Parts = sRegex.Split("-" + rawArg, 3);
+					Parts = splitRegex.Split("-" + rawArg, 3);
 				}
 				switch (Parts.Length)
 				{
