@@ -721,7 +721,7 @@ namespace VelneTro.BRK.BESUserAdminClient
 						logPath = settings.InstallFolder;
 						if (logPath.LastIndexOf('\\') != logPath.Length - 1)
 						{
-							logPath = settings.InstallFolder + @"\Logs";
+							logPath = settings.InstallFolder + @"\" + BUALOGSUBFOLDER;
 						}
 						else
 						{

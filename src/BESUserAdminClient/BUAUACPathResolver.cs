@@ -59,8 +59,8 @@ namespace VelneTro.BRK.BESUserAdminClient
 		{
 			// "-uac" wins over everything; otherwise "-no_uac" wins over the setting, which counts
 			// as on when it contains "yes" in any case.
-			if (ArgsContainsString(args, "-uac") ||
-				(!ArgsContainsString(args, "-no_uac") &&
+			if (ArgsContainsString(args, BESUserAdminClient.ARGUACPATHENABLE) ||
+				(!ArgsContainsString(args, BESUserAdminClient.ARGUACPATHDISABLE) &&
 				(SettingsWrapper.Instance.UseUACPath != null && SettingsWrapper.Instance.UseUACPath.ToLower().Contains("yes"))))
 			{
 				useUACPath = true;
@@ -90,7 +90,7 @@ namespace VelneTro.BRK.BESUserAdminClient
 			string appDataFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
 			// Plain concatenation: "logs" becomes "<AppData>\Example Vendor\BlackBerry User
 			// Administration Tool Client\logs".
-			string translatedPath = appDataFolder + @"\Example Vendor\BlackBerry User Administration Tool Client\" + originalPath;
+			string translatedPath = appDataFolder + BESUserAdminClient.BUALOGSAPPDATASUBFOLDER + originalPath;
 			return translatedPath;
 		}
 	}
