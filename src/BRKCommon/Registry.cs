@@ -70,8 +70,7 @@ namespace VelneTro.BRK.BRKCommon
 			// Only REG_SZ is accepted; expandable and multi-string values throw as well.
 			if (registryKey.GetValueKind(valueName) != RegistryValueKind.String)
 			{
-				Exception ex = new ApplicationException("Registry value '" + valueName + "'is not a string");
-				throw ex;
+				throw new ApplicationException("Registry value '" + valueName + "'is not a string");
 			}
 			return (string)objValue;
 		}
@@ -114,8 +113,7 @@ namespace VelneTro.BRK.BRKCommon
 
 			if (registryKey.GetValueKind(valueName) != RegistryValueKind.DWord)
 			{
-				Exception ex = new ApplicationException("Registry value '" + valueName + "'is not an integer");
-				throw ex;
+				throw new ApplicationException("Registry value '" + valueName + "'is not an integer");
 			}
 			// Unboxing to int is valid because the kind was checked as DWORD just above.
 			return (int)objValue;
@@ -207,15 +205,13 @@ namespace VelneTro.BRK.BRKCommon
 		{
 			if (parentKey == null)
 			{
-				Exception ex = new ApplicationException("Invalid parentKey parameter.");
-				throw ex;
+				throw new ApplicationException("Invalid parentKey parameter.");
 			}
 			// Null key path or value name throws NullReferenceException here rather than the
 			// ApplicationException.
 			if (keyPath.Length < 1 || valueName.Length < 1)
 			{
-				Exception ex = new ApplicationException("Key path and value name are required to set a value.");
-				throw ex;
+				throw new ApplicationException("Key path and value name are required to set a value.");
 			}
 			RegistryKey registryKey = this.GetRegistryKeyFromRegistryKey(keyPath, parentKey, true);
 			if (registryKey == null)
@@ -226,8 +222,7 @@ namespace VelneTro.BRK.BRKCommon
 				}
 				else
 				{
-					Exception ex = new ApplicationException("Key path '" + keyPath + "' does not exist.");
-					throw ex;
+					throw new ApplicationException("Key path '" + keyPath + "' does not exist.");
 				}
 			}
 
@@ -236,21 +231,18 @@ namespace VelneTro.BRK.BRKCommon
 			{
 				if(!allowOverwritingExistingValue)
 				{
-					Exception ex = new ApplicationException("Value '" + valueName + "' already exists for Key path '"
+					throw new ApplicationException("Value '" + valueName + "' already exists for Key path '"
 						+ keyPath + "'.");
-					throw ex;
 				}
 				if (registryKey.GetValueKind(valueName) != RegistryValueKind.String)
 				{
-					Exception ex = new ApplicationException("Value type is not a string for Key path '" + keyPath + "' and value name '" + valueName + "'.");
-					throw ex;
+					throw new ApplicationException("Value type is not a string for Key path '" + keyPath + "' and value name '" + valueName + "'.");
 				}
 			}
 			else if (!allowCreationOfKeyAndValue)
 			{
-					Exception ex = new ApplicationException("Value '" + valueName + "' not found in Key path '"
+					throw new ApplicationException("Value '" + valueName + "' not found in Key path '"
 						+ keyPath + "'.");
-					throw ex;
 			}
 
 			// Written only after every check passes, so a rejected call changes no value.
@@ -296,13 +288,11 @@ namespace VelneTro.BRK.BRKCommon
 		{
 			if (parentKey == null)
 			{
-				Exception ex = new ApplicationException("Invalid parentKey parameter.");
-				throw ex;
+				throw new ApplicationException("Invalid parentKey parameter.");
 			}
 			if (keyPath.Length < 1 || valueName.Length < 1)
 			{
-				Exception ex = new ApplicationException("Key path and value name are required to set a value.");
-				throw ex;
+				throw new ApplicationException("Key path and value name are required to set a value.");
 			}
 			RegistryKey registryKey = this.GetRegistryKeyFromRegistryKey(keyPath, parentKey, true);
 			if (registryKey == null)
@@ -313,8 +303,7 @@ namespace VelneTro.BRK.BRKCommon
 				}
 				else
 				{
-					Exception ex = new ApplicationException("Key path '" + keyPath + "' does not exist.");
-					throw ex;
+					throw new ApplicationException("Key path '" + keyPath + "' does not exist.");
 				}
 			}
 
@@ -322,21 +311,18 @@ namespace VelneTro.BRK.BRKCommon
 			{
 				if(!allowOverwritingExistingValue)
 				{
-					Exception ex = new ApplicationException("Value '" + valueName + "' already exists for Key path '"
+					throw new ApplicationException("Value '" + valueName + "' already exists for Key path '"
 						+ keyPath + "'.");
-					throw ex;
 				}
 				if (registryKey.GetValueKind(valueName) != RegistryValueKind.DWord)
 				{
-					Exception ex = new ApplicationException("Value type is not an integer for Key path '" + keyPath + "' and value name '" + valueName + "'.");
-					throw ex;
+					throw new ApplicationException("Value type is not an integer for Key path '" + keyPath + "' and value name '" + valueName + "'.");
 				}
 			}
 			else if (!allowCreationOfKeyAndValue)
 			{
-					Exception ex = new ApplicationException("Value '" + valueName + "' not found in Key path '"
+					throw new ApplicationException("Value '" + valueName + "' not found in Key path '"
 						+ keyPath + "'.");
-					throw ex;
 			}
 
 			registryKey.SetValue(valueName, value, RegistryValueKind.DWord);
