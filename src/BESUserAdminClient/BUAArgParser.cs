@@ -25,7 +25,7 @@ namespace VelneTro.BRK.BESUserAdminClient
         /// </summary>
         private string tag;                     // The string tag that identifies this argument (eg. "-expiredays"), can mix and match flags and values using spaces (eg. "-lookdir x:/temp"), or be null to denote a special case group 
         //                                         that has no tag (ie. you should fit it in the argument list somewhere, but it itself is not visible or needs tagging)
-        private string strippedTag;             // The tag string with all spaces and hyphens stripped off the ends of it.
+        private string strippedTag;             // The tag up to its first space, with the spaces trimmed off the ends of it (eg. "-lookdir").
         private string helpString;              // The string to use when displaying the help or completion messages (ie. picture in the uses mind when they invoke help with this argument).
         private bool isFlag;                    // Is this a flag (eg. is_active)?  If not it goes on to have a parameter value.
         private bool isExclusiveGroup;          // If this is a parent that needs that only one of it's children be specified.  Thus, it is a child argument that has a list of explict options.
@@ -94,7 +94,7 @@ namespace VelneTro.BRK.BESUserAdminClient
             else
             {
 				// Only the first space decides. "-Add Windows ID ..." becomes a valued argument
-				// with strippedTag "-Add". Leading hyphens are kept, despite the field comment.
+				// with strippedTag "-Add".
 				int spaceLocation = tag.IndexOf(' ');
 				if (spaceLocation > -1)
 					{ 
